@@ -5,7 +5,7 @@ using Microsoft.Maui.Controls.Shapes;
 
 namespace IxbeVan.ViewModels.Account;
 
-class AccountPageViewModel : INotifyPropertyChanged
+public class AccountViewModel : INotifyPropertyChanged
 {
     readonly WeakEventManager weakEventManager = new();
     event PropertyChangedEventHandler? INotifyPropertyChanged.PropertyChanged
@@ -18,7 +18,12 @@ class AccountPageViewModel : INotifyPropertyChanged
     private bool _lifetimeImageVisible;
     private bool _veteranImageVisible;
 
-    public AccountPageViewModel()
+    public AccountViewModel()
+    {
+        Init();
+    }
+
+    public void OnAppearing()
     {
         Init();
     }

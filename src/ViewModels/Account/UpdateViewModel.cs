@@ -280,7 +280,7 @@ namespace IxbeVan.ViewModels.Account
             }
             if (StreetTwo != "")
             {
-                clubInfoJson["CLUBINFO"]["STEET2"] = StreetTwo;
+                clubInfoJson["CLUBINFO"]["STREET2"] = StreetTwo;
             }
             if (City != "")
             {

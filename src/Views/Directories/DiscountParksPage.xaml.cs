@@ -1,9 +1,6 @@
 using CommunityToolkit.Maui.Core.Extensions;
 using CommunityToolkit.Maui.Views;
-using IxbeVan.Controls;
 using IxbeVan.Models;
-using IxbeVan.SQLiteObjects;
-using IxbeVan.ViewModels.Directories;
 using Syncfusion.Maui.Core;
 
 namespace IxbeVan.Views.Directories;

@@ -187,7 +187,7 @@ internal class UpdateViewModel : INotifyPropertyChanged
         if (Email != "") { clubInfoJson["CLUBINFO"]["EMAIL"] = Email; }
         if (PhoneNumber != "") { clubInfoJson["CLUBINFO"]["PHONENUMBER"] = PhoneNumber; }
         if (StreetOne != "") { clubInfoJson["CLUBINFO"]["STREET1"] = StreetOne; }
-        if (StreetTwo != "") { clubInfoJson["CLUBINFO"]["STEET2"] = StreetTwo; }
+        if (StreetTwo != "") { clubInfoJson["CLUBINFO"]["STREET2"] = StreetTwo; }
         if (City != "") { clubInfoJson["CLUBINFO"]["CITY"] = City; }
         if (State != "") { clubInfoJson["CLUBINFO"]["STATE"] = State; }
         if (Zip != "") { clubInfoJson["CLUBINFO"]["ZIP"] = Zip; }

@@ -14,7 +14,6 @@ using System.Security.Cryptography;
 using Syncfusion.Maui.Core.Internals;
 using MonkeyCache.FileStore;
 using System.Net.Http;
-using IxbeVan.ViewModels.Trays;
 using Microsoft.Maui.Storage;
 using System.Windows.Input;
 using Microsoft.Maui.ApplicationModel;
