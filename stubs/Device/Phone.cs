@@ -2,6 +2,7 @@
 // Microsoft.Maui.Essentials (network switch, secure storage in a file, a browser and phone dialer that only record
 // what they open, device info, the app's data folder), starts the app as the platform does (MauiProgram.CreateMauiApp,
 // then its window), shows the screen as text and does what the user does: tap, type, pick, answer, go back, switch tab.
+using System.Globalization;
 using System.Reflection;
 using System.Text;
 using System.Text.Json;
@@ -33,6 +34,7 @@ public sealed class Phone
     public Phone(string dataDirectory)
     {
         DataDirectory = Directory.CreateDirectory(dataDirectory).FullName;
+        CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("en-US");   // a US phone
         Install(typeof(Connectivity), "SetCurrent", new Network(this));
         Install(typeof(SecureStorage), "SetDefault", new FileSecureStorage(Path.Combine(DataDirectory, "securestorage.json")));
         Install(typeof(Browser), "SetDefault", new Recorder(this));
@@ -130,6 +132,7 @@ public sealed class Phone
     // Android's back button: closes an alert, an action sheet or a popup, then a modal page, then a pushed page
     public void Back() => Run(() =>
     {
+        if (Prompt is { Content: CommunityToolkit.Maui.Views.Popup { CanBeDismissedByTappingOutsideOfPopup: false } }) return;
         if (Prompt is { } prompt) prompt.Answer(prompt.Kind == "Alert" ? prompt.Buttons[^1] : null);
         else if (Window.ModalStack.Count > 0) Window.Navigation.PopModalAsync();
         else Window.Page?.SendBackButtonPressed();
@@ -171,7 +174,7 @@ public sealed class Phone
         Label l => l.FormattedText?.ToString() ?? l.Text,
         Span s => s.Text,
         Button b => b.Text,
-        InputView i => i.Placeholder,
+        InputView i => i.Placeholder ?? (i.Parent as Syncfusion.Maui.Core.SfTextInputLayout)?.Hint,
         RadioButton r => r.Content?.ToString(),
         _ => null
     };
@@ -204,7 +207,7 @@ public sealed class Phone
             Label l => $"Label{name}: {Text(l)}",
             Button b => $"Button{name}: [{b.Text}]",
             ImageButton b => $"ImageButton{name}",
-            Entry e => $"Entry{name}: {(e.IsPassword ? new string('*', e.Text?.Length ?? 0) : e.Text)} ({e.Placeholder})",
+            Entry e => $"Entry{name}: {(e.IsPassword ? new string('*', e.Text?.Length ?? 0) : e.Text)} ({Text(e)})",
             Editor e => $"Editor{name}: {e.Text}",
             CheckBox c => $"CheckBox{name}: [{(c.IsChecked ? "x" : " ")}]",
             Switch s => $"Switch{name}: {(s.IsToggled ? "on" : "off")}",
