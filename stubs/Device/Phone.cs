@@ -106,7 +106,7 @@ public sealed class Phone
     public void Type(string entry, string text)
     {
         var input = Target(entry, 0) as InputView ?? throw new InvalidOperationException($"{entry} is not an entry");
-        Run(() => { input.SendFocused(true); input.Text = text; input.SendFocused(false); });
+        Run(() => { input.SendFocused(true); input.Text = text.Length > input.MaxLength ? text[..input.MaxLength] : text; input.SendFocused(false); });
     }
 
     public void Pick(string picker, string item)
@@ -166,6 +166,7 @@ public sealed class Phone
         var matches = visible.Where(e => e.StyleId == target).ToList();
         if (matches.Count == 0) matches = visible.Where(e => Text(e) == target).ToList();
         if (matches.Count == 0) matches = visible.Where(e => Text(e)?.Contains(target) == true).ToList();
+        matches = matches.Where(e => !matches.Any(s => s is Span && s.Parent?.Parent == e)).ToList();   // a span tapped, not its label
         return matches.ElementAtOrDefault(index) ?? throw new InvalidOperationException($"no \"{target}\" on the screen:\n{Screen()}");
     }
 
