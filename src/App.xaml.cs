@@ -22,7 +22,7 @@ public partial class App : Application
     private void Notifications_ForegroundWillDisplay(object sender, NotificationWillDisplayEventArgs e)
     {
         JsonArray pushArray = Barrel.Current.Get<JsonArray>("push_key") ?? new JsonArray();
-        pushArray.Add(new JsonObject
+        pushArray.Insert(0, new JsonObject
         {
             ["Title"] = e.Notification.Title ?? "",
             ["Subtitle"] = e.Notification.Subtitle ?? "",
