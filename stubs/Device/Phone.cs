@@ -166,6 +166,7 @@ public sealed class Phone
         var matches = visible.Where(e => e.StyleId == target).ToList();
         if (matches.Count == 0) matches = visible.Where(e => Text(e) == target).ToList();
         if (matches.Count == 0) matches = visible.Where(e => Text(e)?.Contains(target) == true).ToList();
+        matches.RemoveAll(e => e is Label { FormattedText: { } f } && f.Spans.Any(matches.Contains));   // the finger lands on the span
         return matches.ElementAtOrDefault(index) ?? throw new InvalidOperationException($"no \"{target}\" on the screen:\n{Screen()}");
     }
 
