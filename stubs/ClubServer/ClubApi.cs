@@ -132,6 +132,8 @@ public sealed class ClubApi(ClubData data, string imageDir)
                 .Concat((mms?.Mail ?? new()).Where(x => x.Postage != 0).Select(x => (x.DaysAgo, Postage(x.DaysAgo, -x.Postage, $"Postage - {x.Ship} ({x.Carrier} tracking {x.Track})"))));
         else
             return Results.Text("Unknown history type.", statusCode: 400);
+        // the previous 12 months: the app shows its first choice, "Previous 12 Months", as given
+        items = items.Where(i => DateTime.Today.AddDays(-i.ago) >= DateTime.Today.AddMonths(-12));
         return Json(new JsonObject { ["HISTORY"] = ArrayOrNone(items.OrderBy(i => i.ago).Select(i => i.item)) });
     }
 
