@@ -150,15 +150,15 @@ public class MailingInstructionsTests : AppTest
 
         string Entry(string name) => Find<Entry>(name).Text;
         Phone.Tap("Use a previous address");
-        Phone.Tap("Use This Address", 1);
-        Assert.Equal(("General Delivery", "", "Quartzsite, AZ 85346"), (Entry("StreetOneEntry"), Entry("StreetTwoEntry"), Entry("CityStateZipEntry")));
-        Phone.Tap("Use a previous address");
         Phone.Tap("Use This Address", 2);
         Assert.Equal(("Lakeside Escapes Park", "400 Shore Ln Lot 7", "Ocala, FL 34470"), (Entry("StreetOneEntry"), Entry("StreetTwoEntry"), Entry("CityStateZipEntry")));
         Assert.Equal("Dana Wheeler", Entry("MemberNameEntry"));
         Phone.Tap("Use a previous address");
+        Phone.Tap("Use This Address", 1);
+        Assert.Equal(("General Delivery", "", "Quartzsite, AZ 85346"), (Entry("StreetOneEntry"), Entry("StreetTwoEntry"), Entry("CityStateZipEntry")));
+        Phone.Tap("Use a previous address");
         Phone.Tap("Back >");
-        Assert.Equal("Lakeside Escapes Park", Entry("StreetOneEntry"));
+        Assert.Equal("General Delivery", Entry("StreetOneEntry"));
 
         Phone.Restart();
         OpenInstructions("snowbird", "Winter2026");

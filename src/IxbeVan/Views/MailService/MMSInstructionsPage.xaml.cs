@@ -114,6 +114,7 @@ public partial class MMSInstructionsPage : ContentPage
             VM.StreetOne = PreviousAddresses[int.Parse(result.ToString())].address1;
             if (PreviousAddresses[int.Parse(result.ToString())].address3 == "")
             {
+                VM.StreetTwo = "";
                 VM.CityStateZip = PreviousAddresses[int.Parse(result.ToString())].address2;
             }
             else
