@@ -106,7 +106,7 @@ public sealed class Phone
     public void Type(string entry, string text)
     {
         var input = Target(entry, 0) as InputView ?? throw new InvalidOperationException($"{entry} is not an entry");
-        Run(() => { input.SendFocused(true); input.Text = text.Length > input.MaxLength ? text[..input.MaxLength] : text; input.SendFocused(false); });
+        Run(() => { input.Text = text.Length > input.MaxLength ? text[..input.MaxLength] : text; input.Unfocus(); });
     }
 
     public void Pick(string picker, string item)

@@ -20,7 +20,6 @@ namespace Microsoft.Maui
         public Thickness(double horizontalSize, double verticalSize) : this(horizontalSize, verticalSize, horizontalSize, verticalSize) { }
         public Thickness(double left, double top, double right, double bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
         public static implicit operator Thickness(double uniformSize) => new(uniformSize);
-        public override string ToString() => $"{Left},{Top},{Right},{Bottom}";
     }
 
     public enum TextAlignment { Start, Center, End, Justify }
@@ -36,8 +35,6 @@ namespace Microsoft.Maui
         public static Keyboard Email { get; } = new("Email");
         public static Keyboard Numeric { get; } = new("Numeric");
         public static Keyboard Telephone { get; } = new("Telephone");
-        public static Keyboard Text { get; } = new("Text");
-        public static Keyboard Url { get; } = new("Url");
         public override string ToString() => name;
     }
 

@@ -11,7 +11,7 @@ using Microsoft.Maui.Controls.Xaml;
 
 namespace Microsoft.Maui.Controls
 {
-    public enum BindingMode { Default, TwoWay, OneWay, OneWayToSource, OneTime }
+    public enum BindingMode { Default, TwoWay, OneWay }
 
     public sealed class BindableProperty
     {
@@ -46,7 +46,6 @@ namespace Microsoft.Maui.Controls
         bool contextSet;
 
         public event PropertyChangedEventHandler PropertyChanged;
-        public event EventHandler BindingContextChanged;
 
         public object BindingContext
         {
@@ -64,13 +63,10 @@ namespace Microsoft.Maui.Controls
             if (ReferenceEquals(context, bindingContext)) return;
             bindingContext = context;
             foreach (var binding in bindings.ToList()) binding.Apply();
-            OnBindingContextChanged();
             foreach (var child in ContextChildren.ToList()) child.InheritContext(context);
         }
 
         internal virtual IEnumerable<BindableObject> ContextChildren => Enumerable.Empty<BindableObject>();
-
-        protected virtual void OnBindingContextChanged() => BindingContextChanged?.Invoke(this, EventArgs.Empty);
 
         protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
             => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
@@ -134,14 +130,8 @@ namespace Microsoft.Maui.Controls
 
     public static class BindableObjectExtensions
     {
-        public static void SetBinding(this BindableObject self, BindableProperty targetProperty, string path, BindingMode mode = BindingMode.Default, IValueConverter converter = null, string stringFormat = null)
-            => self.SetBinding(targetProperty, new Binding(path, mode, converter, stringFormat: stringFormat));
-    }
-
-    public interface IValueConverter
-    {
-        object Convert(object value, Type targetType, object parameter, CultureInfo culture);
-        object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture);
+        public static void SetBinding(this BindableObject self, BindableProperty targetProperty, string path, BindingMode mode = BindingMode.Default)
+            => self.SetBinding(targetProperty, new Binding(path, mode));
     }
 
     public abstract class BindingBase
@@ -154,11 +144,9 @@ namespace Microsoft.Maui.Controls
     {
         public string Path { get; set; }
         public object Source { get; set; }
-        public IValueConverter Converter { get; set; }
-        public Binding() { }
-        public Binding(string path, BindingMode mode = BindingMode.Default, IValueConverter converter = null, object converterParameter = null, string stringFormat = null, object source = null)
+        public Binding(string path, BindingMode mode = BindingMode.Default, string stringFormat = null, object source = null)
         {
-            Path = path; Mode = mode; Converter = converter; StringFormat = stringFormat; Source = source;
+            Path = path; Mode = mode; StringFormat = stringFormat; Source = source;
         }
     }
 
@@ -179,7 +167,7 @@ namespace Microsoft.Maui.Controls
             mode = binding.Mode != BindingMode.Default ? binding.Mode
                 : TwoWayByDefault.Contains(targetName) && target is InputView or CheckBox or Switch or Picker or RefreshView ? BindingMode.TwoWay
                 : defaultMode;
-            if (mode is BindingMode.TwoWay or BindingMode.OneWayToSource) target.PropertyChanged += OnTargetChanged;
+            if (mode == BindingMode.TwoWay) target.PropertyChanged += OnTargetChanged;
         }
 
         object Source => binding.Source ?? target.BindingContext;
@@ -190,7 +178,7 @@ namespace Microsoft.Maui.Controls
             Detach();
             observed = Source as INotifyPropertyChanged;
             if (observed != null) observed.PropertyChanged += OnSourceChanged;
-            if (mode != BindingMode.OneWayToSource) UpdateTarget();
+            UpdateTarget();
         }
 
         public void Detach()
@@ -211,7 +199,6 @@ namespace Microsoft.Maui.Controls
             object value = Source;
             foreach (var segment in Segments)
                 value = value == null ? null : value is BindableObject b ? b.GetNamedValue(segment) : value.GetType().GetProperty(segment)?.GetValue(value);
-            if (binding.Converter != null) value = binding.Converter.Convert(value, typeof(object), null, CultureInfo.CurrentCulture);
             if (binding.StringFormat != null && value != null) value = string.Format(CultureInfo.CurrentCulture, binding.StringFormat, value);
             updating = true;
             try { target.SetNamedValue(TargetName, value); }
@@ -314,7 +301,6 @@ namespace Microsoft.Maui.Controls
         public event EventHandler CanExecuteChanged;
         public bool CanExecute(object parameter) => true;
         public void Execute(object parameter) => execute(parameter);
-        public void ChangeCanExecute() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
     }
 
     public class ResourceDictionary : Dictionary<string, object> { }
@@ -370,8 +356,5 @@ namespace Microsoft.Maui.Controls.Internals
 namespace Microsoft.Maui.Controls
 {
     // XAML's <OnPlatform x:TypeArguments="..."><On Platform="..." Value="..."/></OnPlatform>: the loader picks the phone's value
-    public class OnPlatform<T>
-    {
-        public T Default { get; set; }
-    }
+    public class OnPlatform<T> { }
 }

@@ -11,8 +11,6 @@ namespace Microsoft.Maui.Controls
     {
         Task PushModalAsync(Page page);
         Task<Page> PopModalAsync();
-        Task PushAsync(Page page);
-        Task<Page> PopAsync();
     }
 
     sealed class NavigationProxy : INavigation
@@ -21,8 +19,6 @@ namespace Microsoft.Maui.Controls
         static Window Window => Application.Current.Windows[0];
         public Task PushModalAsync(Page page) { Window.PushModal(page); return Task.CompletedTask; }
         public Task<Page> PopModalAsync() => Task.FromResult(Window.PopModal());
-        public Task PushAsync(Page page) => (Window.Page as Shell)?.Push(page) ?? PushModalAsync(page);
-        public async Task<Page> PopAsync() { await Shell.Current.GoToAsync(".."); return null; }
     }
 
     // An alert, action sheet or popup waiting for the user's answer.
@@ -132,7 +128,6 @@ namespace Microsoft.Maui.Controls
         bool shown;
         readonly List<Page> modalStack = new();
 
-        public Window() { }
         public Window(Page page) => this.page = page;
 
         public IReadOnlyList<Page> ModalStack => modalStack;
@@ -234,9 +229,6 @@ namespace Microsoft.Maui.Controls
         public static Shell Current => Application.Current?.Windows.FirstOrDefault()?.Page as Shell;
         public IList<BaseShellItem> Items => items ??= new(this);
         public override IEnumerable<Element> LogicalChildren => Items;
-
-        public static void SetNavBarIsVisible(BindableObject obj, bool value) => obj.SetValue(NavBarIsVisibleProperty, value);
-        public static bool GetNavBarIsVisible(BindableObject obj) => (bool)obj.GetValue(NavBarIsVisibleProperty);
 
         // the tabs, in order
         public IReadOnlyList<ShellContent> Contents => Items.SelectMany(Leaves).ToList();

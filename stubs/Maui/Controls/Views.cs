@@ -10,7 +10,6 @@ namespace Microsoft.Maui.Controls
 {
     public enum StackOrientation { Vertical, Horizontal }
     [Flags] public enum FontAttributes { None = 0, Bold = 1, Italic = 2 }
-    public enum ScrollOrientation { Vertical, Horizontal, Both, Neither }
     public enum EditorAutoSizeOption { Disabled, TextChanges }
     public enum SeparatorVisibility { Default, None }
     public enum ListViewSelectionMode { None, Single }
@@ -33,7 +32,6 @@ namespace Microsoft.Maui.Controls
         public GridLength(double value, GridUnitType type) { Value = value; GridUnitType = type; }
         public static GridLength Auto => new(1, GridUnitType.Auto);
         public static GridLength Star => new(1, GridUnitType.Star);
-        public static implicit operator GridLength(double absoluteValue) => new(absoluteValue);
     }
 
     public class FocusEventArgs : EventArgs
@@ -47,12 +45,6 @@ namespace Microsoft.Maui.Controls
     {
         public bool Value { get; }
         public CheckedChangedEventArgs(bool value) => Value = value;
-    }
-
-    public class ToggledEventArgs : EventArgs
-    {
-        public bool Value { get; }
-        public ToggledEventArgs(bool value) => Value = value;
     }
 
     public class TappedEventArgs : EventArgs
@@ -108,7 +100,6 @@ namespace Microsoft.Maui.Controls
         public bool IsEnabled { get => Get(true); set => Set(value); }
         public bool InputTransparent { get => Get<bool>(); set => Set(value); }
         public Color BackgroundColor { get => Get<Color>(); set => Set(value); }
-        public Brush Background { get => Get<Brush>(); set => Set(value); }
         public double HeightRequest { get => Get(-1d); set => Set(value); }
         public double WidthRequest { get => Get(-1d); set => Set(value); }
         public double Opacity { get => Get(1d); set => Set(value); }
@@ -116,11 +107,10 @@ namespace Microsoft.Maui.Controls
         public double Rotation { get => Get<double>(); set => Set(value); }
         public int ZIndex { get => Get<int>(); set => Set(value); }
         public IList<TriggerBase> Triggers { get; } = new List<TriggerBase>();
-        public event EventHandler<FocusEventArgs> Focused;
         public event EventHandler<FocusEventArgs> Unfocused;
 
-        // what the platform does when the user moves into and out of the element
-        public void SendFocused(bool focused) => (focused ? Focused : Unfocused)?.Invoke(this, new FocusEventArgs(this, focused));
+        // the user leaves the element
+        public void Unfocus() => Unfocused?.Invoke(this, new FocusEventArgs(this, false));
     }
 
     public class View : VisualElement, IView
@@ -163,7 +153,6 @@ namespace Microsoft.Maui.Controls
     public class ScrollView : View
     {
         public View Content { get => Get<View>(); set => SetChild(value); }
-        public ScrollOrientation Orientation { get => Get<ScrollOrientation>(); set => Set(value); }
         public Thickness Padding { get => Get<Thickness>(); set => Set(value); }
         public override IEnumerable<Element> LogicalChildren => base.LogicalChildren.Append(Content).Where(c => c != null);
     }
@@ -186,26 +175,13 @@ namespace Microsoft.Maui.Controls
     }
 
     [ContentProperty(nameof(Children))]
-    public class Layout : View, IList<IView>
+    public class Layout : View
     {
         ElementCollection<IView> children;
         public IList<IView> Children => children ??= new(this);
+        public int Count => Children.Count;
         public Thickness Padding { get => Get<Thickness>(); set => Set(value); }
         public override IEnumerable<Element> LogicalChildren => base.LogicalChildren.Concat(Children.OfType<Element>());
-
-        public int Count => Children.Count;
-        public bool IsReadOnly => false;
-        public IView this[int index] { get => Children[index]; set => Children[index] = value; }
-        public void Add(IView child) => Children.Add(child);
-        public void Clear() => Children.Clear();
-        public bool Contains(IView item) => Children.Contains(item);
-        public void CopyTo(IView[] array, int arrayIndex) => Children.CopyTo(array, arrayIndex);
-        public int IndexOf(IView item) => Children.IndexOf(item);
-        public void Insert(int index, IView item) => Children.Insert(index, item);
-        public bool Remove(IView item) => Children.Remove(item);
-        public void RemoveAt(int index) => Children.RemoveAt(index);
-        public IEnumerator<IView> GetEnumerator() => Children.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public class StackBase : Layout
@@ -275,8 +251,6 @@ namespace Microsoft.Maui.Controls
             Children.Add(view);
         }
 
-        public static int GetRow(BindableObject bindable) => (int)bindable.GetValue(RowProperty);
-        public static int GetColumn(BindableObject bindable) => (int)bindable.GetValue(ColumnProperty);
         public static void SetRow(BindableObject bindable, int value) => bindable.SetValue(RowProperty, value);
         public static void SetColumn(BindableObject bindable, int value) => bindable.SetValue(ColumnProperty, value);
         public static void SetRowSpan(BindableObject bindable, int value) => bindable.SetValue(RowSpanProperty, value);
@@ -327,19 +301,12 @@ namespace Microsoft.Maui.Controls
     {
         public static ImageSource FromFile(string file) => new FileImageSource { File = file };
         public static ImageSource FromStream(Func<Stream> stream) => new StreamImageSource { Stream = _ => Task.FromResult(stream()) };
-        public static ImageSource FromUri(Uri uri) => new UriImageSource { Uri = uri };
-        public static implicit operator ImageSource(string source)
-            => Uri.TryCreate(source, UriKind.Absolute, out var uri) && uri.Scheme.StartsWith("http") ? FromUri(uri) : FromFile(source);
+        public static implicit operator ImageSource(string source) => FromFile(source);
     }
 
     public sealed class FileImageSource : ImageSource
     {
         public string File { get => Get<string>(); set => Set(value); }
-    }
-
-    public sealed class UriImageSource : ImageSource
-    {
-        public Uri Uri { get => Get<Uri>(); set => Set(value); }
     }
 
     public sealed class StreamImageSource : ImageSource
@@ -366,18 +333,11 @@ namespace Microsoft.Maui.Controls
     public class ImageButton : View
     {
         public ImageSource Source { get => Get<ImageSource>(); set => SetChild(value); }
-        public ICommand Command { get => Get<ICommand>(); set => Set(value); }
-        public object CommandParameter { get => Get<object>(); set => Set(value); }
-        public int CornerRadius { get => Get<int>(); set => Set(value); }
         public event EventHandler Clicked;
         public override IEnumerable<Element> LogicalChildren => base.LogicalChildren.Append(Source).Where(c => c != null);
 
         // what the platform does when the user taps the button
-        public void SendClicked()
-        {
-            Clicked?.Invoke(this, EventArgs.Empty);
-            if (Command?.CanExecute(CommandParameter) == true) Command.Execute(CommandParameter);
-        }
+        public void SendClicked() => Clicked?.Invoke(this, EventArgs.Empty);
     }
 
     public class Button : View
@@ -418,7 +378,6 @@ namespace Microsoft.Maui.Controls
         public Keyboard Keyboard { get => Get(Keyboard.Default); set => Set(value); }
         public int MaxLength { get => Get(int.MaxValue); set => Set(value); }
         public double FontSize { get => Get(14d); set => Set(value); }
-        public Color TextColor { get => Get<Color>(); set => Set(value); }
     }
 
     public class Entry : InputView
@@ -435,15 +394,12 @@ namespace Microsoft.Maui.Controls
     public class CheckBox : View
     {
         public static readonly BindableProperty IsCheckedProperty = BindableProperty.Create(nameof(IsChecked), typeof(bool), typeof(CheckBox), false, BindingMode.TwoWay);
-        public Color Color { get => Get<Color>(); set => Set(value); }
-        public event EventHandler<CheckedChangedEventArgs> CheckedChanged;
-        public bool IsChecked { get => Get<bool>(); set { if (Set(value)) CheckedChanged?.Invoke(this, new CheckedChangedEventArgs(value)); } }
+        public bool IsChecked { get => Get<bool>(); set => Set(value); }
     }
 
     public class Switch : View
     {
-        public event EventHandler<ToggledEventArgs> Toggled;
-        public bool IsToggled { get => Get<bool>(); set { if (Set(value)) Toggled?.Invoke(this, new ToggledEventArgs(value)); } }
+        public bool IsToggled { get => Get<bool>(); set => Set(value); }
     }
 
     [ContentProperty(nameof(Content))]
@@ -451,7 +407,6 @@ namespace Microsoft.Maui.Controls
     {
         public object Content { get => Get<object>(); set => Set(value); }
         public object Value { get => Get<object>(); set => Set(value); }
-        public string GroupName { get => Get<string>(); set => Set(value); }
         public double FontSize { get => Get(14d); set => Set(value); }
         public event EventHandler<CheckedChangedEventArgs> CheckedChanged;
 
@@ -533,7 +488,6 @@ namespace Microsoft.Maui.Controls
     public class ItemsView : View
     {
         readonly List<View> items = new();
-        public IReadOnlyList<View> Items => items;
 
         public IEnumerable ItemsSource
         {
@@ -595,9 +549,6 @@ namespace Microsoft.Maui.Controls.Shapes
 
     public sealed class Line : Shape
     {
-        public double X1 { get => Get<double>(); set => Set(value); }
-        public double Y1 { get => Get<double>(); set => Set(value); }
-        public double X2 { get => Get<double>(); set => Set(value); }
         public double Y2 { get => Get<double>(); set => Set(value); }
     }
 }

@@ -4,10 +4,9 @@ namespace Microsoft.AppCenter
 {
     public static class AppCenter
     {
-        public static bool Configured { get; private set; }
         public static string UserId { get; private set; }
 
-        public static void Start(string appSecret, params Type[] services) { Configured = true; UserId = null; }
+        public static void Start(string appSecret, params Type[] services) => UserId = null;
         public static void SetUserId(string userId) => UserId = userId;
     }
 }

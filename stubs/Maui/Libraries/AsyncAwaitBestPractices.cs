@@ -20,12 +20,7 @@ namespace AsyncAwaitBestPractices
 
 namespace AsyncAwaitBestPractices.MVVM
 {
-    public interface IAsyncCommand : ICommand
-    {
-        Task ExecuteAsync();
-    }
-
-    public class AsyncCommand : IAsyncCommand
+    public class AsyncCommand : ICommand
     {
         readonly Func<Task> execute;
         readonly Func<object, bool> canExecute;
@@ -38,8 +33,6 @@ namespace AsyncAwaitBestPractices.MVVM
 
         public event EventHandler CanExecuteChanged;
         public bool CanExecute(object parameter) => canExecute?.Invoke(parameter) ?? true;
-        public Task ExecuteAsync() => execute();
-        public void Execute(object parameter) => ExecuteAsync().SafeFireAndForget(onException);
-        public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+        public void Execute(object parameter) => execute().SafeFireAndForget(onException);
     }
 }

@@ -6,11 +6,6 @@ using Microsoft.Maui.Storage;
 using OneSignalSDK.DotNet.Core.Notifications;
 using OneSignalSDK.DotNet.Core.User;
 
-namespace OneSignalSDK.DotNet.Core
-{
-    public enum LogLevel { NONE, FATAL, ERROR, WARN, INFO, DEBUG, VERBOSE }
-}
-
 namespace OneSignalSDK.DotNet.Core.Notifications
 {
     public sealed class Notification
