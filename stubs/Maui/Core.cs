@@ -83,10 +83,10 @@ namespace Microsoft.Maui.Hosting
 
     public sealed class MauiAppBuilder
     {
+        // fonts are not drawn here: the aliases are taken and nothing more
         sealed class Fonts : IFontCollection
         {
-            internal readonly Dictionary<string, string> Map = new();
-            public IFontCollection AddFont(string filename, string alias = null) { Map[alias ?? filename] = filename; return this; }
+            public IFontCollection AddFont(string filename, string alias = null) => this;
         }
 
         readonly Fonts fonts = new();

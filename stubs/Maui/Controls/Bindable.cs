@@ -104,10 +104,8 @@ namespace Microsoft.Maui.Controls
         internal void SetNamedValue(string name, object value)
         {
             var clr = name.Contains('.') ? null : GetType().GetProperty(name, BindingFlags.Public | BindingFlags.Instance);
-            if (clr != null && clr.CanWrite) { clr.SetValue(this, ValueConverter.Convert(value, clr.PropertyType)); return; }
-            if (values.TryGetValue(name, out var old) && Equals(old, value)) return;
-            values[name] = value;
-            OnPropertyChanged(name);
+            if (clr != null && clr.CanWrite) clr.SetValue(this, ValueConverter.Convert(value, clr.PropertyType));
+            else Set(value, name);
         }
 
         internal object GetNamedValue(string name)
