@@ -112,7 +112,9 @@ public sealed class Phone
     public void Pick(string picker, string item)
     {
         var p = Target(picker, 0) as Picker ?? throw new InvalidOperationException($"{picker} is not a picker");
-        Run(() => p.SelectedIndex = p.ItemsSource.IndexOf(item));
+        var index = p.ItemsSource.IndexOf(item);
+        if (index < 0) throw new InvalidOperationException($"{picker} has no item \"{item}\" (it has {string.Join(" | ", p.ItemsSource.Cast<object>())})");
+        Run(() => p.SelectedIndex = index);
     }
 
     public void PullToRefresh(string name)
@@ -138,7 +140,13 @@ public sealed class Phone
         else Window.Page?.SendBackButtonPressed();
     });
 
-    public void SwitchTab(string title) => Run(() => ((Shell)Window.Page).GoToAsync("//" + title));
+    public void SwitchTab(string title)
+    {
+        var shell = Window.Page as Shell ?? throw new InvalidOperationException("no tabs on this screen");
+        var tabs = shell.Contents.Select(c => c.Title).ToList();
+        if (!tabs.Contains(title)) throw new InvalidOperationException($"no tab \"{title}\" (the tabs: {string.Join(" | ", tabs)})");
+        Run(() => shell.GoToAsync("//" + title));
+    }
 
     public void ReceivePush(string title, string subtitle, string body) => Run(() => OneSignal.Notifications.Receive(title, subtitle, body));
 
@@ -175,6 +183,9 @@ public sealed class Phone
         Label l => l.FormattedText?.ToString() ?? l.Text,
         Span s => s.Text,
         Button b => b.Text,
+        Image { Source: FileImageSource file } => file.File,
+        Image { Source: FontImageSource font } => font.Glyph,
+        Image { Source: StreamImageSource stream } => $"{ImageBytes(stream)} bytes",
         InputView i => i.Placeholder ?? (i.Parent as Syncfusion.Maui.Core.SfTextInputLayout)?.Hint,
         RadioButton r => r.Content?.ToString(),
         _ => null
@@ -215,8 +226,7 @@ public sealed class Phone
             RadioButton r => $"RadioButton{name}: ({(r.IsChecked ? "x" : " ")}) {r.Content}",
             Picker p => $"Picker{name}: {p.SelectedItem} (of {string.Join(" | ", p.ItemsSource?.Cast<object>() ?? Enumerable.Empty<object>())})",
             ActivityIndicator a => a.IsRunning ? $"Spinner{name}" : null,
-            Image { Source: FileImageSource file } i => $"Image{name}: {file.File}{(i.Scale != 1 ? $" (zoom {i.Scale})" : "")}",
-            Image { Source: StreamImageSource stream } i => $"Image{name}: {ImageBytes(stream)} bytes{(i.Scale != 1 ? $" (zoom {i.Scale})" : "")}",
+            Image { Source: not null } i => $"Image{name}: {Text(i)}{(i.Scale != 1 ? $" (zoom {i.Scale})" : "")}",
             WebView { Source: UrlWebViewSource url } => $"WebView{name}: {url.Url}",
             Syncfusion.Maui.PdfViewer.SfPdfViewer pdf => $"PdfViewer{name}: {pdf.PageCount} page(s), zoom {pdf.ZoomFactor}, annotation mode {pdf.AnnotationMode}",
             RefreshView { IsRefreshing: true } => "(refreshing)",
@@ -224,7 +234,7 @@ public sealed class Phone
         };
         if (line != null)
         {
-            var tappable = element is Label && Ancestors(element).Any(e => Recognizers(e).Any());
+            var tappable = Ancestors(element).Any(e => Recognizers(e).Any(r => r.NumberOfTapsRequired == 1));
             text.Append(' ', depth * 2).AppendLine(line + (tappable ? "  <tap>" : ""));
         }
         foreach (var child in element.LogicalChildren.Where(c => c is View || c is Page))

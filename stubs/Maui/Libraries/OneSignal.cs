@@ -25,9 +25,11 @@ namespace OneSignalSDK.DotNet.Core.Notifications
     {
         public event EventHandler<NotificationWillDisplayEventArgs> ForegroundWillDisplay;
 
-        // the push service delivers a notification to the phone while the app runs
+        // the push service delivers a notification to the phone while the app runs, unless its subscription opted out
         public void Receive(string title, string subtitle, string body)
-            => ForegroundWillDisplay?.Invoke(this, new NotificationWillDisplayEventArgs { Notification = new() { Title = title, Subtitle = subtitle, Body = body } });
+        {
+            if (OneSignal.User.PushSubscription.OptedIn) ForegroundWillDisplay?.Invoke(this, new NotificationWillDisplayEventArgs { Notification = new() { Title = title, Subtitle = subtitle, Body = body } });
+        }
     }
 }
 
