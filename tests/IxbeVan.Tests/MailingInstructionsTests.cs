@@ -29,12 +29,9 @@ public class MailingInstructionsTests : AppTest
         return d;
     }
 
-    // the dates the calendar popup offers, then the one tapped
-    List<DateTime> Calendar(string field)
-    {
-        Phone.Tap(field);
-        return Find<StackLayout>("DatesStackLayout").Children.OfType<Button>().Select(b => DateTime.Parse(b.Text[4..], ClubData.US)).ToList();
-    }
+    // the dates the calendar popup offers in the month it shows, then the one tapped
+    List<DateTime> Dates() => Find<StackLayout>("DatesStackLayout").Children.OfType<Button>().Select(b => DateTime.Parse(b.Text[4..], ClubData.US)).ToList();
+    List<DateTime> Calendar(string field) { Phone.Tap(field); return Dates(); }
 
     void PickDate(DateTime d) => Phone.Tap(d.ToString("ddd M/d/yyyy", ClubData.US));
 
@@ -56,19 +53,30 @@ public class MailingInstructionsTests : AppTest
         bool closedToday = NextBusinessDay(today.AddDays(-1)) != today || serverTime.TimeOfDay > new TimeSpan(16, 30, 0);
         var first = closedToday ? NextBusinessDay(NextBusinessDay(today)) : NextBusinessDay(today);
         var starts = Calendar("StartDateLabel1");
-        Assert.Equal(20, starts.Count);
         Assert.Equal(first, starts[0]);
         for (int i = 1; i < starts.Count; i++) Assert.Equal(NextBusinessDay(starts[i - 1]), starts[i]);
+        Assert.NotEqual(first.Month, NextBusinessDay(starts[^1]).Month);
+        Assert.Equal(first.ToString("MMMM yyyy", ClubData.US), Find<Label>("MonthLabel").Text);
+        Assert.DoesNotContain("PreviousMonthButton", Screen);
         Phone.Tap("BackButton");
         Assert.Equal("Select Start Date...", Find<Label>("StartDateLabel1").Text);
 
         var ends = Calendar("EndDateLabel1");
         Assert.Equal(NextBusinessDay(first), ends[0]);
         PickDate(ends[0]);
-        var start = Calendar("StartDateLabel1")[3];
+        var start = Calendar("StartDateLabel1")[^1];
         PickDate(start);
-        var end = NextBusinessDay(start);
         Assert.Equal("Start Date - " + start.ToString("M/d/yyyy", ClubData.US), Find<Label>("StartDateLabel1").Text);
+        Assert.Equal("End Date - " + NextBusinessDay(start).ToString("M/d/yyyy", ClubData.US), Find<Label>("EndDateLabel1").Text);
+
+        // the calendar goes on month after month, and back to the month of the earliest date
+        Phone.Tap("EndDateLabel1");
+        foreach (var button in new[] { "NextMonthButton", "NextMonthButton", "PreviousMonthButton", "NextMonthButton" }) Phone.Tap(button);
+        var month = new DateTime(ends[0].Year, ends[0].Month, 1).AddMonths(2);
+        Assert.Equal(month.ToString("MMMM yyyy", ClubData.US), Find<Label>("MonthLabel").Text);
+        var end = Dates()[2];
+        Assert.Equal(month.Month, end.Month);
+        PickDate(end);
         Assert.Equal("End Date - " + end.ToString("M/d/yyyy", ClubData.US), Find<Label>("EndDateLabel1").Text);
 
         Phone.Tap("SaveButton");

@@ -7,6 +7,10 @@ namespace IxbeVan.Views.Commons;
 public partial class CalendarPopup : Popup
 {
     readonly CalendarPopupViewModel viewModel;
+    readonly CultureInfo culture = CultureInfo.CreateSpecificCulture("en-US");
+    readonly DateTime firstDate;
+    readonly List<DateTime> blackOutDates;
+    DateTime month;
 
     public CalendarPopup(string startOrEnd, DateTime minStartDate, DateTime minEndDate, List<DateTime> blackOutDates)
     {
@@ -16,22 +20,25 @@ public partial class CalendarPopup : Popup
 
         SelectDateLabel.Text = startOrEnd == "Start" ? "Select Start Date" : "Select End Date";
 
-        // Populate the dates that can be picked
-        PopulateDates(startOrEnd == "Start" ? minStartDate : minEndDate, blackOutDates);
+        // The calendar opens on the month of the first date that can be picked
+        firstDate = (startOrEnd == "Start" ? minStartDate : minEndDate).Date;
+        this.blackOutDates = blackOutDates;
+        month = new DateTime(firstDate.Year, firstDate.Month, 1);
+        PopulateDates();
     }
 
     /// <summary>
-    /// This method fills the dates section with the next 20 business days from the first date on,
+    /// This method shows the month and fills the dates section with its business days from the first date on,
     /// skipping weekends and the blackout dates
     /// </summary>
-    public void PopulateDates(DateTime firstDate, List<DateTime> blackOutDates)
+    public void PopulateDates()
     {
-        var culture = CultureInfo.CreateSpecificCulture("en-US");
-        DateTime date = firstDate.Date;
-        int count = 0;
-        while (count < 20)
+        MonthLabel.Text = month.ToString("MMMM yyyy", culture);
+        PreviousMonthButton.IsVisible = month > firstDate;
+        DatesStackLayout.Children.Clear();
+        for (DateTime date = month; date.Month == month.Month; date = date.AddDays(1))
         {
-            if (date.DayOfWeek != DayOfWeek.Saturday && date.DayOfWeek != DayOfWeek.Sunday && (blackOutDates == null || !blackOutDates.Contains(date)))
+            if (date >= firstDate && date.DayOfWeek != DayOfWeek.Saturday && date.DayOfWeek != DayOfWeek.Sunday && (blackOutDates == null || !blackOutDates.Contains(date)))
             {
                 var dateButton = new Button
                 {
@@ -45,10 +52,20 @@ public partial class CalendarPopup : Popup
                 };
                 dateButton.Clicked += DateButton_Clicked;
                 DatesStackLayout.Children.Add(dateButton);
-                count++;
             }
-            date = date.AddDays(1);
         }
+    }
+
+    private void PreviousMonthButton_Clicked(object sender, EventArgs e)
+    {
+        month = month.AddMonths(-1);
+        PopulateDates();
+    }
+
+    private void NextMonthButton_Clicked(object sender, EventArgs e)
+    {
+        month = month.AddMonths(1);
+        PopulateDates();
     }
 
     private async void DateButton_Clicked(object sender, EventArgs e)
