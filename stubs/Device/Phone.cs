@@ -113,7 +113,7 @@ public sealed class Phone
     {
         var p = Target(picker, 0) as Picker ?? throw new InvalidOperationException($"{picker} is not a picker");
         var index = p.ItemsSource.IndexOf(item);
-        if (index < 0) throw new InvalidOperationException($"{picker} has no item \"{item}\" (it has {string.Join(" | ", p.ItemsSource.Cast<object>())})");
+        if (index < 0) throw new InvalidOperationException($"{picker} has no item \"{item}\" (it has {Items(p)})");
         Run(() => p.SelectedIndex = index);
     }
 
@@ -224,7 +224,7 @@ public sealed class Phone
             CheckBox c => $"CheckBox{name}: [{(c.IsChecked ? "x" : " ")}]",
             Switch s => $"Switch{name}: {(s.IsToggled ? "on" : "off")}",
             RadioButton r => $"RadioButton{name}: ({(r.IsChecked ? "x" : " ")}) {r.Content}",
-            Picker p => $"Picker{name}: {p.SelectedItem} (of {string.Join(" | ", p.ItemsSource?.Cast<object>() ?? Enumerable.Empty<object>())})",
+            Picker p => $"Picker{name}: {p.SelectedItem} (of {Items(p)})",
             ActivityIndicator a => a.IsRunning ? $"Spinner{name}" : null,
             Image { Source: not null } i => $"Image{name}: {Text(i)}{(i.Scale != 1 ? $" (zoom {i.Scale})" : "")}",
             WebView { Source: UrlWebViewSource url } => $"WebView{name}: {url.Url}",
@@ -240,6 +240,8 @@ public sealed class Phone
         foreach (var child in element.LogicalChildren.Where(c => c is View || c is Page))
             Render(child, text, element is Layout ? depth : depth + 1);
     }
+
+    static string Items(Picker p) => string.Join(" | ", p.ItemsSource?.Cast<object>() ?? Enumerable.Empty<object>());
 
     static IEnumerable<Element> Ancestors(Element e)
     {
