@@ -160,18 +160,31 @@ public sealed class ClubApi(ClubData data, string imageDir)
         if (parts.Length != 2 || parts[1].Trim() == "" || !(parts[0] is "SKP" or "PMB")) return "Please enter your SKP number or your PMB (mailbox) number.";
         if (string.IsNullOrWhiteSpace(username)) return "Please enter a username.";
         var n = parts[1].Trim();
-        var m = parts[0] == "SKP" ? data.Members.FirstOrDefault(x => x.Skp == n) : data.Members.FirstOrDefault(x => x.Mms?.Number == n);
+        var m = BySkpOrPmb(skpOrPmb);
         if (m == null) return parts[0] == "SKP" ? $"No member was found with SKP number {n}." : $"No Mail Service member was found with PMB number {n}.";
         if (m.Username != null) return "An online account already exists for this member. Please log in, or contact Member Services if you forgot your password.";
         if (data.ByUsername(username) != null) return $"The username {username} is already taken. Please choose another one.";
         return "Email:" + m.Email;
     }
 
-    string CreateOnlineAccount(string username, string password, string email, string skp)
+    // the member that "SKP:n" or "PMB:n" names (the app sends the number it checked), or null
+    Member BySkpOrPmb(string skpOrPmb)
     {
-        var m = !string.IsNullOrWhiteSpace(skp) ? data.Members.FirstOrDefault(x => x.Skp == skp.Trim())
-            : data.Members.FirstOrDefault(x => string.Equals(x.Email, email?.Trim(), StringComparison.OrdinalIgnoreCase));
-        if (m == null) return "No member was found with that SKP number or email address.";
+        var parts = (skpOrPmb ?? "").Split(':', 2);
+        var n = parts.Length == 2 ? parts[1].Trim() : "";
+        if (n == "") return null;
+        return parts[0] switch
+        {
+            "SKP" => data.Members.FirstOrDefault(x => x.Skp == n),
+            "PMB" => data.Members.FirstOrDefault(x => x.Mms?.Number == n),
+            _ => null,
+        };
+    }
+
+    string CreateOnlineAccount(string username, string password, string email, string skpOrPmb)
+    {
+        var m = BySkpOrPmb(skpOrPmb);
+        if (m == null) return "No member was found with that SKP or PMB number.";
         if (m.Username != null) return "An online account already exists for this member.";
         if (string.IsNullOrWhiteSpace(username) || string.IsNullOrEmpty(password)) return "Please enter a username and a password.";
         if (data.ByUsername(username) != null) return $"The username {username} is already taken. Please choose another one.";

@@ -89,5 +89,11 @@ public class NewMemberTests : AppTest
         Alert("Create Online Account", "newbie@example.com", "Cancel");
         ButtonBack();
         Assert.Null(Club.Members.Single(m => m.Skp == "345678").Username);
+
+        // the account is created for the member the PMB number names
+        SetUp("newbie", "Newbie2026", "Newbie2026", "escapees", pmb: "5555");
+        Alert("Create Online Account", "newbie@example.com", "Create Account");
+        Alert("Account Created", "has been created");
+        Assert.Equal("newbie", Club.Members.Single(m => m.Mms?.Number == "5555").Username);
     }
 }

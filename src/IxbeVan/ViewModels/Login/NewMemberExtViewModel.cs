@@ -270,7 +270,7 @@ namespace IxbeVan.ViewModels.Login
 
 
             // Validate the responseString
-            if (responseString.Substring(0, 6) == "Email:")
+            if (responseString.StartsWith("Email:"))
             {
                 varEmail = responseString.Substring(6, responseString.Length - 6);
 
@@ -320,7 +320,7 @@ namespace IxbeVan.ViewModels.Login
             Exception handledException = null;
             try
             {
-                response = await TalkToServer.CreateOnlineAccount(Username, Password, Email, SKPNumber);
+                response = await TalkToServer.CreateOnlineAccount(Username, Password, Email, SKPNumber.Length == 0 ? "PMB:" + PMBNumber : "SKP:" + SKPNumber);
 
                 if (response.IsSuccessStatusCode)
                     responseString = response.Content.ReadAsStringAsync().Result.ToString();
