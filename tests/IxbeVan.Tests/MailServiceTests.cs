@@ -138,5 +138,14 @@ public class MailServiceTests : AppTest
         Assert.Contains("No history was found.", Screen);
         Phone.Tap("PostageLabel");
         Assert.Contains("No history was found.", Screen);
+
+        // a first postage deposit: the postage tab shows it, and the mail tab still has none
+        Club.ByUsername("roadie").Mms.Deposits.Add(new Deposit { DaysAgo = 1, Amount = 25m, Desc = "Postage deposit - online payment" });
+        Phone.Tap("MailLabel");
+        Phone.Tap("PostageLabel");
+        Assert.Equal(1, Rows("PostageHistoryLayout"));
+        Assert.DoesNotContain("No history was found.", Screen);
+        Phone.Tap("MailLabel");
+        Assert.Contains("No history was found.", Screen);
     }
 }

@@ -78,6 +78,7 @@ public partial class MailHistoryPage : ContentPage
 
             MailHistoryLayout.IsVisible = true;
             PostageHistoryLayout.IsVisible = false;
+            NoHistoryLabel.IsVisible = false;
             TimeSpanPicker.SelectedIndex = 0;
 
             await GetMailHistory();
@@ -100,6 +101,7 @@ public partial class MailHistoryPage : ContentPage
 
             MailHistoryLayout.IsVisible = false;
             PostageHistoryLayout.IsVisible = true;
+            NoHistoryLabel.IsVisible = false;
             TimeSpanPicker.SelectedIndex = 0;
 
             await GetPostageHistory();
