@@ -131,6 +131,17 @@ public class MailingInstructionsTests : AppTest
     }
 
     [Fact]
+    public void RefusedServerTimeFallsBackToTheStoredOne()
+    {
+        LogIn("rvtraveler", "Roads2026!");
+        Club.ByUsername("rvtraveler").Password = "ChangedOnTheWebsite";   // the app's token is no longer valid
+        Phone.SwitchTab("Mail Service");
+        Phone.Tap("UpdateLabel");
+        Alert("ServerTime message", "Unauthorized");
+        Assert.True(Calendar("StartDateLabel1")[0] > DateTime.Today);
+    }
+
+    [Fact]
     public void HoldMailIsStored()
     {
         OpenInstructions();

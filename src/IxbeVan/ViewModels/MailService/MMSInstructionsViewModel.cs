@@ -707,6 +707,7 @@ internal class MMSInstructionsViewModel : INotifyPropertyChanged
         string responseString = "";
         string varUsername = await SecureStorage.GetAsync("username_key");
         string varToken = await SecureStorage.GetAsync("token_key");
+        ServerTime = clubInfoJson["CLUBINFO"]["SERVERTIME"].ToString(); // the stored server time, unless the server answers
         try
         {
             response = await TalkToServer.GetServerTime(varUsername, varToken);
