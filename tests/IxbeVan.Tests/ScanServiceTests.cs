@@ -150,6 +150,31 @@ public class ScanServiceTests : AppTest
         Assert.Equal("DESTROY", Listed("ENVELOPEIMAGES")[1]["ACTION"].ToString());
     }
 
+    // the token goes stale while the scans are shown: nothing is changed, and no error page is taken for a scan
+    [Fact]
+    public void RefusedCallsChangeNoActionAndShowNoImage()
+    {
+        ToScanService();
+        Phone.Tap("View Scans");
+        var member = Club.ByUsername("rvtraveler");
+        member.Password = "ChangedOnTheWebsite";
+        Phone.Tap("ChooseActionLabel");
+        Phone.Answer("Send with Scheduled Mail");
+        Alert("Server Issue");
+        Phone.Tap("ChooseActionLabel");
+        Assert.DoesNotContain("Cancel Current Action", Phone.Prompt.Buttons);
+        Phone.Answer("Cancel");
+        Phone.Tap("Contents");
+        Alert("Server Issue");
+
+        member.Password = "Roads2026!";
+        Phone.Tap("BackToMailServiceLabel");
+        Phone.Tap("View Archive");
+        member.Password = "ChangedOnTheWebsite";
+        Phone.Tap("Contents");
+        Alert("Server Issue");
+    }
+
     [Fact]
     public void EmptyListsAndTheOverlayOnlyOnTheFirstVisit()
     {

@@ -223,7 +223,8 @@ namespace IxbeVan.ViewModels.Scans
             ActionFrameColor = Color.FromArgb("#354e5c");
             new Action(async () =>
             {
-                await GetScanImages("Envelope");
+                try { await GetScanImages("Envelope"); }
+                catch (Exception e) { await Application.Current.Windows[0].Page.DisplayAlert("Message", e.ToString(), "OK"); }
             }).Invoke();
         }
 
@@ -309,6 +310,11 @@ namespace IxbeVan.ViewModels.Scans
             string theImageID = ScanImages[PositionOffset].ImageID;
 
             httpResponse = await TalkToServer.GetAnImage(theToken, Username, theImageID, ImageType);
+            if (!httpResponse.IsSuccessStatusCode)
+            {
+                await Application.Current.Windows[0].Page.DisplayAlert("Server Issue", "The app had a problem talking to the server.", "OK");
+                return;
+            }
             byte[] myByteArray = httpResponse.Content.ReadAsByteArrayAsync().Result;
 
             CurrentByteArray = myByteArray;

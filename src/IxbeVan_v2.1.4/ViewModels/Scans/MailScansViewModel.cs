@@ -244,7 +244,8 @@ internal class MailScansViewModel : INotifyPropertyChanged
 
             new Action(async () =>
             {
-                await GetScanImages("Envelope");
+                try { await GetScanImages("Envelope"); }
+                catch (Exception e) { await Application.Current.Windows[0].Page.DisplayAlert("Message", e.ToString(), "OK"); }
             })();
 
     }
@@ -378,6 +379,12 @@ internal class MailScansViewModel : INotifyPropertyChanged
 
         response = await TalkToServer.GetAnImage(varToken, Username, imageID, ImageType);
 
+        if (!response.IsSuccessStatusCode)
+        {
+            await Application.Current.Windows[0].Page.DisplayAlert("Server Issue", "The app had a problem talking to the server.", "OK");
+            return;
+        }
+
         byte[] myByteArray = response.Content.ReadAsByteArrayAsync().Result;
 
         CurrentByteArray = myByteArray;
@@ -493,10 +500,6 @@ internal class MailScansViewModel : INotifyPropertyChanged
                 return;
         }
 
-        CurrentAction = NewAction;
-
-        ScanImages[Position - 1].Action = NewAction;
-
         HttpResponseMessage response = new();
 
         var responseString = "none";
@@ -528,6 +531,10 @@ internal class MailScansViewModel : INotifyPropertyChanged
             await Application.Current.Windows[0].Page.DisplayAlert("Message", e.ToString(), "OK");
             return;
         }
+
+        CurrentAction = NewAction;
+
+        ScanImages[Position - 1].Action = NewAction;
 
         await Application.Current.Windows[0].Page.DisplayAlert("Message", responseString, "OK");
 
