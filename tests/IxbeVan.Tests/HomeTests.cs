@@ -49,6 +49,16 @@ public class HomeTests : AppTest
         Assert.Equal("NONE", OneSignal.User.GetTags()["mms"]);
     }
 
+    // a member record without an expiry date: the app reports the fault and stays on Home
+    [Fact]
+    public void HomeReportsAFaultInItsStart()
+    {
+        Club.ByUsername("rvtraveler").Dexp = System.Text.Json.JsonDocument.Parse("\"\"").RootElement;
+        LogIn("rvtraveler", "Roads2026!");
+        Alert("Message", "ArgumentOutOfRangeException");
+        Assert.IsType<HomePage>(Phone.Page);
+    }
+
     [Fact]
     public void CardShowsNameNumberAndExpiry()
     {

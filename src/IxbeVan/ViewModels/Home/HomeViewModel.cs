@@ -52,7 +52,11 @@ namespace IxbeVan.ViewModels.Home
         {
             LogoutCommand = new AsyncCommand(ToLogout);
 
-            Action InitAction = async () => { await Init(); };
+            Action InitAction = async () =>
+            {
+                try { await Init(); }
+                catch (Exception e) { await Application.Current.Windows[0].Page.DisplayAlert("Message", e.ToString(), "OK"); }
+            };
             InitAction();
         }
         public async Task ToLogout()
