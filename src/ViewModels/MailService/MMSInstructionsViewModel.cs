@@ -51,12 +51,12 @@ internal class MMSInstructionsViewModel : INotifyPropertyChanged
         SelectDeliveryCommand = new AsyncCommand(SelectDelivery);
         SelectIntervalCommand = new AsyncCommand(SelectInterval);
 
-        async void Action()
+        async void InitAction()
         {
             await Init();
         }
 
-        Action();
+        InitAction();
     }
 
     //========= Handling Properties ============================================
@@ -403,8 +403,7 @@ internal class MMSInstructionsViewModel : INotifyPropertyChanged
     public async Task Init()
     {
         JsonObject clubInfoJson = Barrel.Current.Get<JsonObject>("clubinfo_key");
-        string varMemberName = clubInfoJson["MMSINFO"]["FIRST"].ToString() + " " + clubInfoJson["MMSINFO"]["LAST"].ToString();
-        MemberName = varMemberName;
+        MemberName = clubInfoJson["MMSINFO"]["FIRST"].ToString() + " " + clubInfoJson["MMSINFO"]["LAST"].ToString();
         var jsonString = clubInfoJson["MMSINFO"]["MAILINSTRUCTPROHIBITDATES"].ToString();
         var jsonArray = (JsonArray)JsonNode.Parse(jsonString);
 
@@ -423,7 +422,7 @@ internal class MMSInstructionsViewModel : INotifyPropertyChanged
         await GetServerTime(clubInfoJson);
         //Are they closed today? If they are after 4:30 PM today they are closed
         bool boolClosedToday = false;
-        if (BlackOutDates.Contains(varTodayDT) || DateTime.Parse(ServerTime) > DateTime.Parse("#4:30:00 PM#") || DateTime.Now.DayOfWeek == DayOfWeek.Saturday || DateTime.Now.DayOfWeek == DayOfWeek.Sunday)
+        if (BlackOutDates.Contains(varTodayDT) || DateTime.Parse(ServerTime) > DateTime.Parse("4:30:00 PM") || DateTime.Now.DayOfWeek == DayOfWeek.Saturday || DateTime.Now.DayOfWeek == DayOfWeek.Sunday)
         {
             boolClosedToday = true;
         }
@@ -699,8 +698,7 @@ internal class MMSInstructionsViewModel : INotifyPropertyChanged
         //==============Invalid users need not apply ===================================
         if (Connectivity.NetworkAccess != NetworkAccess.Internet)
         {
-            string stServerTime = clubInfoJson["CLUBINFO"]["SERVERTIME"].ToString();
-            ServerTime = stServerTime;
+            ServerTime = clubInfoJson["CLUBINFO"]["SERVERTIME"].ToString();
             return;
         }
         HttpResponseMessage response = new HttpResponseMessage();

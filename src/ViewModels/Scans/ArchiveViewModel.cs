@@ -265,7 +265,6 @@ namespace IxbeVan.ViewModels.Scans
                 ? (JsonArray)JsonNode.Parse(theclubinfo["MMSINFO"]["ARCHIVEENVELOPEIMAGES"].ToString())
                 : (JsonArray)JsonNode.Parse(theclubinfo["MMSINFO"]["ARCHIVECONTENTIMAGES"].ToString());
 
-                int theCount = 1;
                 foreach (JsonNode item in theImages)
                 {
                     ScanImage theScanImage = new ScanImage()
@@ -275,7 +274,6 @@ namespace IxbeVan.ViewModels.Scans
                         ScanDate = DateTime.Parse(item["COMPLETIONDATE"].ToString(), System.Globalization.CultureInfo.CreateSpecificCulture("en-US")),
                     };
                     theList.Add(theScanImage);
-                    theCount += 1;
                 }
                 ScanImages = theList;
                 ItemCount = theList.Count();
@@ -390,11 +388,11 @@ namespace IxbeVan.ViewModels.Scans
         public MemoryStream CloneStream(MemoryStream  ms)
         {
             long initialpos = ms.Position;
-            var generic = new MemoryStream();
-            ms.CopyTo(generic);
+            var msClone = new MemoryStream();
+            ms.CopyTo(msClone);
             ms.Position = initialpos;
-            generic.Position = initialpos;
-            return generic;
+            msClone.Position = initialpos;
+            return msClone;
         }
 
         public void PopulateThumbnail()

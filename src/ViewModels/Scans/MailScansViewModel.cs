@@ -294,7 +294,6 @@ internal class MailScansViewModel : INotifyPropertyChanged
         else
         {
             var imagesArray = ImageType == "Envelope" ? JsonNode.Parse(clubInfoJson["MMSINFO"]["ENVELOPEIMAGES"].ToString()).AsArray() : JsonNode.Parse(clubInfoJson["MMSINFO"]["CONTENTIMAGES"].ToString()).AsArray();
-            var imageCount = 1;
             foreach (JsonNode jItem in imagesArray)
             {
                 var scanImage = new ScanImage
@@ -305,8 +304,6 @@ internal class MailScansViewModel : INotifyPropertyChanged
                 };
 
                 scanImages.Add(scanImage);
-
-                imageCount++;
             }
 
             if (scanImages.Count == 0)

@@ -58,7 +58,7 @@ public partial class MMSInstructionsPage : ContentPage
             SfTextInputLayout LayoutControl = (SfTextInputLayout)(FindByName(LayoutControlList[i]));
             LayoutControl.ContainerBackground = Colors.White;
         }
-        for (int i = 3; i < 8; i++)
+        for (int i = 3; i < LayoutControlList.Count; i++)
         {
             Label LayoutControl = (Label)(FindByName(LayoutControlList[i]));
             LayoutControl.BackgroundColor = Colors.Transparent;

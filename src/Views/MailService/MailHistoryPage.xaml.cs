@@ -23,8 +23,8 @@ public partial class MailHistoryPage : ContentPage
     public MailHistoryPage()
 	{
         InitializeComponent();
-        async void Code() => await Init();
-        Code();
+        async void InitAction() => await Init();
+        InitAction();
 	}
 
     private async void TapGestureRecognizer_BackToMailService(object sender, EventArgs e)
@@ -498,9 +498,9 @@ public partial class MailHistoryPage : ContentPage
     {
         string websitePathInfo = "";
 
-        var tapTrackingLabel = (TappedEventArgs)e;
+        var tappedEventArgs = (TappedEventArgs)e;
 
-        var parameter = tapTrackingLabel.Parameter;
+        var parameter = tappedEventArgs.Parameter;
 
         if (Connectivity.NetworkAccess != NetworkAccess.Internet)
         {

@@ -28,14 +28,14 @@ public partial class UpdatePage : ContentPage
         Microsoft.Maui.Controls.PlatformConfiguration.iOSSpecific.Page.SetUseSafeArea(this.On<iOS>(), true);
 
         // Obtain club info with MonkeyCache Persistent Storage
-        var httpResult = MonkeyCache.FileStore.Barrel.Current.Get<JsonObject>("clubinfo_key");
+        var clubInfoJson = MonkeyCache.FileStore.Barrel.Current.Get<JsonObject>("clubinfo_key");
 
-        Email.Placeholder = $"{httpResult["CLUBINFO"]["EMAIL"]}";
-        PhoneNumber.Placeholder = $"{httpResult["CLUBINFO"]["PHONENUMBER"]}";
-        StreetOne.Placeholder = $"{httpResult["CLUBINFO"]["STREET1"]}";
-        StreetTwo.Placeholder = $"{httpResult["CLUBINFO"]["STREET2"]}";
-        City.Placeholder = $"{httpResult["CLUBINFO"]["CITY"]}";
-        State.Placeholder = $"{httpResult["CLUBINFO"]["STATE"]}";
-        Zip.Placeholder = $"{httpResult["CLUBINFO"]["ZIP"]}";
+        Email.Placeholder = $"{clubInfoJson["CLUBINFO"]["EMAIL"]}";
+        PhoneNumber.Placeholder = $"{clubInfoJson["CLUBINFO"]["PHONENUMBER"]}";
+        StreetOne.Placeholder = $"{clubInfoJson["CLUBINFO"]["STREET1"]}";
+        StreetTwo.Placeholder = $"{clubInfoJson["CLUBINFO"]["STREET2"]}";
+        City.Placeholder = $"{clubInfoJson["CLUBINFO"]["CITY"]}";
+        State.Placeholder = $"{clubInfoJson["CLUBINFO"]["STATE"]}";
+        Zip.Placeholder = $"{clubInfoJson["CLUBINFO"]["ZIP"]}";
     }
 }

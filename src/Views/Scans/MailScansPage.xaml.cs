@@ -18,9 +18,7 @@ public partial class MailScansPage : ContentPage
     // Back to Mail Service
     async void TapGestureRecognizer_BackToMailService(object sender, EventArgs e)
     {
-        string routeOne = @"..";
-
-        await Shell.Current.GoToAsync($"{routeOne}");
+        await Shell.Current.GoToAsync("..");
     }
 
     // Dismiss overlay
