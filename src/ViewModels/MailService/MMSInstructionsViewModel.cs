@@ -695,17 +695,16 @@ internal class MMSInstructionsViewModel : INotifyPropertyChanged
     //--------------------------------------------------
     public async Task GetServerTime(JsonObject clubInfoJson)
     {
+        ServerTime = clubInfoJson["CLUBINFO"]["SERVERTIME"].ToString(); // the stored server time, unless the server answers
         //==============Invalid users need not apply ===================================
         if (Connectivity.NetworkAccess != NetworkAccess.Internet)
         {
-            ServerTime = clubInfoJson["CLUBINFO"]["SERVERTIME"].ToString();
             return;
         }
         HttpResponseMessage response = new HttpResponseMessage();
         string responseString = "";
         string varUsername = await SecureStorage.GetAsync("username_key");
         string varToken = await SecureStorage.GetAsync("token_key");
-        ServerTime = clubInfoJson["CLUBINFO"]["SERVERTIME"].ToString(); // the stored server time, unless the server answers
         try
         {
             response = await TalkToServer.GetServerTime(varUsername, varToken);
