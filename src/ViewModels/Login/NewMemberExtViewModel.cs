@@ -241,6 +241,7 @@ namespace IxbeVan.ViewModels.Login
                 }
                 else
                 {
+                    responseString = response.Content.ReadAsStringAsync().Result.ToString();
                     var strStatusCode = response.StatusCode.ToString();
                     await Application.Current.Windows[0].Page.DisplayAlert(
                         "Server Issue (Checks)",
@@ -326,6 +327,7 @@ namespace IxbeVan.ViewModels.Login
                     responseString = response.Content.ReadAsStringAsync().Result.ToString();
                 else
                 {
+                    responseString = response.Content.ReadAsStringAsync().Result.ToString();
                     var strFailureMessage = "The app had a problem talking to the server.\n" + response.StatusCode.ToString() + "\n" + responseString.Substring(0, Math.Min(100, responseString.Length));
                     await Application.Current.Windows[0].Page.DisplayAlert("Server Issue (Creating Account)", strFailureMessage, "OK");
 

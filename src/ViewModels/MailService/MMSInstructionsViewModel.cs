@@ -416,7 +416,7 @@ internal class MMSInstructionsViewModel : INotifyPropertyChanged
         }
         BlackOutDates = bodList;
         DateTime dateTimeStamp = DateTime.Now;
-        string varToday = dateTimeStamp.ToString("d");
+        string varToday = dateTimeStamp.ToString("d", culture);
         DateTime varTodayDT = DateTime.Parse(varToday, culture);
 
         await GetServerTime(clubInfoJson);

@@ -389,6 +389,7 @@ namespace IxbeVan.ViewModels.Scans
         {
             long initialpos = ms.Position;
             var msClone = new MemoryStream();
+            ms.Position = 0;
             ms.CopyTo(msClone);
             ms.Position = initialpos;
             msClone.Position = initialpos;

@@ -646,6 +646,7 @@ internal class MailScansViewModel : INotifyPropertyChanged
     {
         long originalPosition = ms.Position;
         var msClone = new MemoryStream();
+        ms.Position = 0;
         ms.CopyTo(msClone);
         ms.Position = originalPosition;
         msClone.Position = originalPosition;

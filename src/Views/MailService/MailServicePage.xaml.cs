@@ -218,6 +218,7 @@ public partial class MailServicePage : ContentPage
         {
 			LastMailingSentLayout.IsVisible = false;
 			NothingSentLabel.IsVisible      = true;
+			NothingSentLabel.Text           = "Nothing Sent";
         }
 		else if (clubInfoJson["MMSINFO"]["SHIPTYPE"].ToString().ToUpper() == "NONE")
         {
@@ -231,7 +232,7 @@ public partial class MailServicePage : ContentPage
 			NothingSentLabel.IsVisible      = false;
 
 
-			LastMailingPostageLabel.Text = String.Format(new System.Globalization.CultureInfo("en-US"), "{0:C}", Convert.ToDecimal(clubInfoJson["MMSINFO"]["POSTAGEAMOUNT"].ToString()));
+			LastMailingPostageLabel.Text = String.Format(new System.Globalization.CultureInfo("en-US"), "{0:C}", Convert.ToDecimal(clubInfoJson["MMSINFO"]["POSTAGEAMOUNT"].ToString(), new System.Globalization.CultureInfo("en-US")));
 			CarrierNameLabel.Text = $"{clubInfoJson["MMSINFO"]["CARRIERNAME"]} Delivery";
             if ( clubInfoJson["MMSINFO"]["CARRIERNAME"].ToString() == "USPS" || clubInfoJson["MMSINFO"]["CARRIERNAME"].ToString() == "UPS" || clubInfoJson["MMSINFO"]["CARRIERNAME"].ToString() == "FEDEX")
         	{
